@@ -50,9 +50,9 @@ namespace PelriTo
 		{
 			Process[] proc = Process.GetProcessesByName(procName);
 
-			try
+			foreach (Process p in proc)
 			{
-				foreach (Process p in proc)
+				try
 				{
 					// False means no main window or no message sent, so the process is killed
 					// instead.
@@ -67,9 +67,9 @@ namespace PelriTo
 
 					}
 				}
-			}
-			catch (Exception)
-			{
+				catch (Exception)
+				{
+				}
 			}
 		}
 
