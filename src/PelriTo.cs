@@ -42,7 +42,7 @@ namespace PelriTo
 			this.BeforeInstall += new InstallEventHandler(CustomInstaller_BeforeInstall);
 			// Committed fires only after the whole install commits, so a rolled-back install never
 			// starts the client.
-			this.Committed += new InstallEventHandler(CustomInstaller_AfterInstall);
+			this.Committed += new InstallEventHandler(CustomInstaller_Committed);
 			this.BeforeUninstall += new InstallEventHandler(CustomInstaller_BeforeUninstall);
 		}
 
@@ -78,7 +78,7 @@ namespace PelriTo
 			closeNormeroProcesses();
 		}
 
-		void CustomInstaller_AfterInstall(object sender, InstallEventArgs e)
+		void CustomInstaller_Committed(object sender, InstallEventArgs e)
 		{
 			try
 			{
