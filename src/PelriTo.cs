@@ -48,9 +48,7 @@ namespace PelriTo
 
 		private void closeNormeroProcesses()
 		{
-			Process[] proc = Process.GetProcessesByName(procName);
-
-			foreach (Process p in proc)
+			foreach (Process p in Process.GetProcessesByName(procName))
 			{
 				try
 				{
